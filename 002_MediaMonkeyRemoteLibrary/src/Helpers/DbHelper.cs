@@ -94,7 +94,7 @@ namespace MediaMonkey_Remote_Library.Helpers
 
             while(!iter.EOF)
             {
-                ret.Add(iter.item);
+                ret.Add(iter.Item);
                 iter.Next();
             }
 

@@ -478,7 +478,7 @@ namespace MediaMonkey_Remote_Library.Library
             {
                 // The playlist title in the reply comes from the looked-up playlist, not from the
                 // request.
-                var pl = MMRS.Instance.Controller.SDBA.PlaylistByID[pId];
+                var pl = MMRS.Instance.Controller.SDBA.get_PlaylistByID(pId);
                 nodes = PlaySelectedNode.Flatten(this, nodes).ToArray();
                 pl.AddTracks(SDBLibrary.GetSDBListFromSongIDs(MMRS.Instance.Controller, nodes.Select(p => p.Id).ToList()));
                 return "Added " + nodes.Length + " track" + (nodes.Length == 1 ? "" : "s") + " to the playlist '" + pl.Title + "'.";

@@ -28,7 +28,7 @@ namespace MediaMonkey_Remote_Library.Library
             while (node != null)
             {
                 Console.WriteLine(indent + node.Caption);
-                RecurseTreeDeep(tree, tree.FirstChildNode[node], level + 1);
+                RecurseTreeDeep(tree, tree.get_FirstChildNode(node), level + 1);
                 node = tree[node];
             }
         }

@@ -17,7 +17,7 @@ namespace MediaMonkey_Remote_Library.Library
             while (!iter.EOF)
             {
                 // The query must return a column named ID.
-                response.Add(iter.StringByName["ID"]);
+                response.Add(iter.get_StringByName("ID"));
                 iter.Next();
             }
             iter = null;
@@ -50,7 +50,7 @@ namespace MediaMonkey_Remote_Library.Library
             var iter = controller.SDBA.Database.QuerySongs(query);
             while (!iter.EOF)
             {
-                response.Add(iter.item);
+                response.Add(iter.Item);
                 iter.Next();
             }
             iter = null;
@@ -80,7 +80,7 @@ namespace MediaMonkey_Remote_Library.Library
             var iter = controller.SDBA.Database.QuerySongs(query);
             while (!iter.EOF)
             {
-                var song = (SDBSongData)iter.item;
+                var song = (SDBSongData)iter.Item;
                 map[song.ID.ToString()] = song;
                 iter.Next();
             }

@@ -6,7 +6,6 @@ namespace SongsDB
 {
     [ComImport]
     [Guid("6E4B8882-734B-4997-87E9-A10C34C18C98")]
-    [TypeIdentifier]
     public interface ISDBFileSystem
     {
         /// <summary>

@@ -11,7 +11,6 @@ namespace SongsDB
     /// </summary>
     [ComImport]
     [Guid("1FAF02F8-A7D3-41F1-9210-A3B12046F136")]
-    [TypeIdentifier]
     public interface ISDBApplication
     {
         [DispId(1)]
@@ -135,6 +134,5 @@ namespace SongsDB
     /// Declared only so event wiring can bind by type identity; the handler takes no arguments, so
     /// listeners must re-read the now-playing list themselves.
     /// </summary>
-    [TypeIdentifier("e602ed16-8ef9-4f08-b09f-6f6e8306c51b", "SongsDB.ISDBApplicationEvents_OnNowPlayingModifiedEventHandler")]
     public delegate void ISDBApplicationEvents_OnNowPlayingModifiedEventHandler();
 }

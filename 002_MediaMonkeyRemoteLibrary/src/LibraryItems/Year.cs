@@ -22,7 +22,7 @@ namespace MediaMonkey_Remote_Library.LibraryItems
         /// </summary>
         public override LibraryNode GetRootNode()
         {
-            var all = Db.Query("SELECT DISTINCT Year/10000 FROM Songs WHERE Year != -1").Select(p => p.GetInt()).ToArray();
+            var all = Db.Query("SELECT DISTINCT Year/10000 FROM Songs WHERE Year != -1").Select(p => p.GetInt(0)).ToArray();
             return new LibraryNode { Title = "Years", ID = "-1", DataType = DataType.Year, Artist = $"From {all.Min()} to {all.Max()}" };
         }
 

@@ -35,7 +35,7 @@ namespace MediaMonkey_Remote_Library.Communication.Translators
 
             foreach (var n in nodes)
             {
-                if (n.Type == Enums.DataType.SingleTrack)
+                if (n.Type == Enums.DataType.Song)
                 {
                     ret.Add(n);
                 }

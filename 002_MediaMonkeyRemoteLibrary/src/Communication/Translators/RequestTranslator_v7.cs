@@ -355,7 +355,7 @@ namespace MediaMonkey_Remote_Library.Communication.Translators
                         DataType dType = (DataType)req.GetArgumentAsInt(1);
 
                         //Simply get single song art
-                        if (dType == DataType.SONG_ID)
+                        if (dType == DataType.Song)
                         {
                             bm = _controller.NowPlaying.GetAlbumArtFromArtID(req.Arguments[0]);
                         }

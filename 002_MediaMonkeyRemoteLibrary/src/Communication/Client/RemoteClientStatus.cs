@@ -1,0 +1,8 @@
+namespace MediaMonkey_Remote_Library.Communication.Client
+{
+    public enum RemoteClientStatus
+    {
+        Offline,
+        Online
+    }
+}

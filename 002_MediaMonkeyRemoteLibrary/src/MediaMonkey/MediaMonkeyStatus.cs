@@ -1,0 +1,9 @@
+namespace MediaMonkey_Remote_Library.MediaMonkey
+{
+    public enum MediaMonkeyStatus
+    {
+        NotRunning,
+        RunningButNotConnected,
+        RunningAndConnected
+    }
+}

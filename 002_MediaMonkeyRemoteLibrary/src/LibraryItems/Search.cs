@@ -73,7 +73,7 @@ namespace MediaMonkey_Remote_Library.LibraryItems {
 
 
 			if(type == SearchType.Artists) {
-				foreach(var node in Artist.GetArtists(Db, $"WHERE {q.Replace(" OR AlbumArtist", "µ").Split('µ')[0]}")) {
+				foreach(var node in Artist.GetArtists(Db, $"WHERE {q.Replace(" OR AlbumArtist", " OR Artist")}")) {
 					yield return node;
 				}
 			}
@@ -151,7 +151,7 @@ namespace MediaMonkey_Remote_Library.LibraryItems {
 				case SearchType.Albums:
 					return Album.GetAlbumCount(Db, $"WHERE {q}");
 				case SearchType.Artists:
-					return Artist.GetArtistCount(Db, $"WHERE {q.Replace(" OR AlbumArtist", "µ").Split('µ')[0]}");
+					return Artist.GetArtistCount(Db, $"WHERE {q.Replace(" OR AlbumArtist", " OR Artist")}");
 				case SearchType.Genres:
 					return Genre.GetGenreCount(Db, $"WHERE {q}");
 				case SearchType.Folders:

@@ -63,7 +63,7 @@ namespace MediaMonkey_Remote_Library.LibraryItems
 
             // Counts the rows returned by the distinct year query, one per year.
             if (parentId == "-1")
-                return Db.Count("SELECT DISTINCT Year/10000 FROM Songs WHERE Year != -1 ORDER BY Year ASC");
+                return Db.Count("SELECT COUNT(*) FROM (SELECT DISTINCT Year/10000 FROM Songs WHERE Year != -1 ORDER BY Year ASC)");
             else
             {
                 var year = int.Parse(parentId);

@@ -153,7 +153,7 @@ namespace MediaMonkey_Remote_Server
             // minimized.
             StateChanged += (object sender, EventArgs args) => {
                 if(WindowState != WindowState.Minimized)
-                    MMC.Settings.WindowState = WindowState;
+                    MMC.Settings.WindowState = (int)WindowState;
             };
         }
 
@@ -573,6 +573,11 @@ namespace MediaMonkey_Remote_Server
             // Clearing the information drops the cached installer URL, so update fallbacks use the
             // site root.
             MMC.UpdateInformation = null;
+        }
+
+        private void OpenTestWindowClicked(object sender, RoutedEventArgs e)
+        {
+            new Windows.TestWindow().Show();
         }
     }
 }

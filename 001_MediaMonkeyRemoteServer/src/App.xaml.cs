@@ -1,4 +1,5 @@
 using System.Windows;
+using MediaMonkey_Remote_Library;
 using MediaMonkey_Remote_Library.Helpers;
 
 namespace MediaMonkey_Remote_Server
@@ -12,7 +13,18 @@ namespace MediaMonkey_Remote_Server
         {
             LogHelper.Init();
             base.OnStartup(e);
-            new MainWindow().Show();
+            var window = new MainWindow();
+            // The bounds and state the window saved last time.
+            var settings = MMRS.Instance.Settings;
+            if (!settings.WindowBounds.IsEmpty)
+            {
+                window.Left = settings.WindowBounds.Left;
+                window.Top = settings.WindowBounds.Top;
+                window.Width = settings.WindowBounds.Width;
+                window.Height = settings.WindowBounds.Height;
+            }
+            window.WindowState = (WindowState)settings.WindowState;
+            window.Show();
         }
     }
 }

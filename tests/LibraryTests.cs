@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using MediaMonkey_Remote_Library.Communication;
 using MediaMonkey_Remote_Library.Enums;
@@ -77,7 +78,7 @@ namespace MediaMonkey_Remote_Library.Tests
         [Fact]
         public void PlaylistsTakeTracks()
         {
-            Assert.Equal(new[] { "Favourites", "Road trip" }, _server.AskOk(Commands.GetPlaylists)["d"].Select(p => (string)p["t"]).OrderBy(p => p));
+            Assert.Subset(Titles(_server.AskOk(Commands.GetPlaylists)).ToHashSet(), new HashSet<string> { "Favourites", "Road trip" });
 
             var album = new JArray(new JObject { ["t"] = (int)DataType.Album, ["i"] = "1" });
             var added = _server.AskOk(new JObject { ["c"] = (int)Commands.AddToPlaylist, ["pId"] = 2, ["nodes"] = album });

@@ -42,6 +42,25 @@ namespace MediaMonkey_Remote_Library.Tests
         }
 
         [Fact]
+        public void ServerTellsHowToReachIt()
+        {
+            var info = _server.AskOk(Commands.GetServerInfo)["d"];
+            Assert.Equal(MMRS.Instance.Settings.UniqueId, (string)info["uuid"]);
+            Assert.Equal("4 / 4 permissions", (string)info["sDesc"]);
+            Assert.EndsWith(":" + _server.Port, (string)_server.AskOk(Commands.GetConnectionString)["d"]);
+        }
+
+        [Fact]
+        public void ClientIsKnownByItsUuidAndKeepsWhatItReports()
+        {
+            _server.AskOk(new JObject { ["c"] = (int)Commands.UpdateClientInfo, ["name"] = "Pixel" });
+
+            var client = MMRS.Instance.Clients.Clients.Single(p => p.Id == "test-phone");
+            Assert.Equal("Pixel", (string)client.Data["name"]);
+            Assert.True(MMRS.Instance.Stats.ConnectedClients >= 1);
+        }
+
+        [Fact]
         public void WithoutThePlayerCommandsThatNeedItAreRefused()
         {
             var controller = MMRS.Instance.Controller;

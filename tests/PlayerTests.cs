@@ -82,8 +82,26 @@ namespace MediaMonkey_Remote_Library.Tests
             _server.AskOk(Commands.RemoveByIndex, "1", "1");
             Assert.Equal(new[] { "Jóga", "Something" }, Titles(_server.AskOk(Commands.GetMutlipleSongDetailsByIndex, "0,1,7")));
 
+            _server.AskOk(Commands.SavePlaylist, "Saved queue");
+            var saved = _server.AskOk(Commands.GetPlaylists)["d"].Single(p => (string)p["t"] == "Saved queue");
+            Assert.Equal(2, (int)_server.AskOk(new JObject { ["c"] = (int)Commands.GetLibraryContents, ["type"] = (int)DataType.Playlist, ["id"] = saved["id"], ["start"] = 0, ["count"] = 9 })["count"]);
+
             _server.AskOk(Commands.ClearPlaylist);
             Assert.Equal(0, (int)_server.Status()["pc"]);
+        }
+
+        [Fact]
+        public void SelectedNodesArePlayed()
+        {
+            var played = _server.AskOk(new JObject
+            {
+                ["c"] = (int)Commands.PlayLibraryNodes,
+                ["parent"] = new JObject { ["dt"] = (int)DataType.Genre, ["id"] = "2" },
+                ["selection"] = new JArray(new JObject { ["t"] = (int)DataType.Song, ["i"] = "4" }, new JObject { ["t"] = (int)DataType.Album, ["i"] = "3" })
+            });
+
+            Assert.Equal("Cleared playlist, added 2 tracks.", (string)played["m"]);
+            Assert.Equal(4, (int)_server.Status()["cid"]);
         }
 
         [Fact]

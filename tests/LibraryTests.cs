@@ -4,6 +4,7 @@ using MediaMonkey_Remote_Library.Communication;
 using MediaMonkey_Remote_Library.Enums;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static MediaMonkey_Remote_Library.Tests.ServerFixture;
 
 namespace MediaMonkey_Remote_Library.Tests
 {
@@ -15,24 +16,6 @@ namespace MediaMonkey_Remote_Library.Tests
         public LibraryTests(ServerFixture server)
         {
             _server = server;
-        }
-
-        private JObject Contents(DataType type, string id, JObject additional = null)
-        {
-            return _server.AskOk(new JObject
-            {
-                ["c"] = (int)Commands.GetLibraryContents,
-                ["type"] = (int)type,
-                ["id"] = id,
-                ["start"] = 0,
-                ["count"] = 50,
-                ["additional"] = additional
-            });
-        }
-
-        private static string[] Titles(JObject answer)
-        {
-            return answer["d"].Select(p => (string)p["t"]).ToArray();
         }
 
         [Fact]
@@ -47,13 +30,13 @@ namespace MediaMonkey_Remote_Library.Tests
         [Fact]
         public void BrowsingGoesFromArtistToAlbumToTracks()
         {
-            var artists = Contents(DataType.Artist, "-1");
+            var artists = _server.Contents(DataType.Artist, "-1");
             Assert.Equal(new[] { "The Beatles", "Björk", "Miles Davis" }, Titles(artists));
 
-            var albums = Contents(DataType.Artist, "2");
+            var albums = _server.Contents(DataType.Artist, "2");
             Assert.Equal(new[] { "Kind of Blue (1959)" }, Titles(albums));
 
-            var tracks = Contents(DataType.ArtistAlbum, (string)albums["d"][0]["id"]);
+            var tracks = _server.Contents(DataType.ArtistAlbum, (string)albums["d"][0]["id"]);
             Assert.Equal(2, (int)tracks["count"]);
             Assert.Equal(new[] { "So What", "Blue in Green" }, Titles(tracks));
         }
@@ -61,16 +44,16 @@ namespace MediaMonkey_Remote_Library.Tests
         [Fact]
         public void YearsAreCountedNotTheFirstYear()
         {
-            Assert.Equal(3, (int)Contents(DataType.Year, "-1")["count"]);
+            Assert.Equal(3, (int)_server.Contents(DataType.Year, "-1")["count"]);
         }
 
         [Fact]
         public void SearchFindsTracksAndArtists()
         {
-            var tracks = Contents(DataType.Search, "search", new JObject { ["type"] = (int)SearchType.Tracks, ["title"] = "what" });
+            var tracks = _server.Contents(DataType.Search, "search", new JObject { ["type"] = (int)SearchType.Tracks, ["title"] = "what" });
             Assert.Equal(new[] { "So What" }, Titles(tracks));
 
-            var artists = Contents(DataType.Search, "search", new JObject { ["type"] = (int)SearchType.Artists, ["artist"] = "beat" });
+            var artists = _server.Contents(DataType.Search, "search", new JObject { ["type"] = (int)SearchType.Artists, ["artist"] = "beat" });
             Assert.Equal(1, (int)artists["count"]);
             Assert.Equal(new[] { "The Beatles" }, Titles(artists));
         }
@@ -83,11 +66,11 @@ namespace MediaMonkey_Remote_Library.Tests
             var album = new JArray(new JObject { ["t"] = (int)DataType.Album, ["i"] = "1" });
             var added = _server.AskOk(new JObject { ["c"] = (int)Commands.AddToPlaylist, ["pId"] = 2, ["nodes"] = album });
             Assert.Equal("Added 2 tracks to the playlist 'Road trip'.", (string)added["m"]);
-            Assert.Equal(new[] { "Come Together", "Something" }, Titles(Contents(DataType.Playlist, "2")));
+            Assert.Equal(new[] { "Come Together", "Something" }, Titles(_server.Contents(DataType.Playlist, "2")));
 
             _server.AskOk(new JObject { ["c"] = (int)Commands.AddToPlaylist, ["new"] = "Mix", ["nodes"] = album });
             var mix = _server.AskOk(Commands.GetPlaylists)["d"].Single(p => (string)p["t"] == "Mix");
-            Assert.Equal(2, (int)Contents(DataType.Playlist, (string)mix["id"])["count"]);
+            Assert.Equal(2, (int)_server.Contents(DataType.Playlist, (string)mix["id"])["count"]);
         }
 
         [Fact]

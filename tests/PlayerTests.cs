@@ -5,6 +5,7 @@ using MediaMonkey_Remote_Library.Communication;
 using MediaMonkey_Remote_Library.Enums;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static MediaMonkey_Remote_Library.Tests.ServerFixture;
 
 namespace MediaMonkey_Remote_Library.Tests
 {
@@ -84,7 +85,7 @@ namespace MediaMonkey_Remote_Library.Tests
 
             _server.AskOk(Commands.SavePlaylist, "Saved queue");
             var saved = _server.AskOk(Commands.GetPlaylists)["d"].Single(p => (string)p["t"] == "Saved queue");
-            Assert.Equal(2, (int)_server.AskOk(new JObject { ["c"] = (int)Commands.GetLibraryContents, ["type"] = (int)DataType.Playlist, ["id"] = saved["id"], ["start"] = 0, ["count"] = 9 })["count"]);
+            Assert.Equal(2, (int)_server.Contents(DataType.Playlist, (string)saved["id"])["count"]);
 
             _server.AskOk(Commands.ClearPlaylist);
             Assert.Equal(0, (int)_server.Status()["pc"]);
@@ -126,9 +127,5 @@ namespace MediaMonkey_Remote_Library.Tests
             Assert.Null(_server.Status()["p"]);
         }
 
-        private static string[] Titles(JObject answer)
-        {
-            return answer["d"].Select(p => (string)p["t"]).ToArray();
-        }
     }
 }

@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Text;
 using MediaMonkey_Remote_Library;
 using MediaMonkey_Remote_Library.Communication;
+using MediaMonkey_Remote_Library.Enums;
 using MediaMonkey_Remote_Library.Settings;
 using Newtonsoft.Json.Linq;
 using SongsDB.StandIn;
@@ -98,6 +99,24 @@ namespace MediaMonkey_Remote_Library.Tests
             var answer = Ask(request);
             Assert.True((int)answer["s"] == (int)NetworkStatus.Ok, answer.ToString());
             return answer;
+        }
+
+        public JObject Contents(DataType type, string id, JObject additional = null)
+        {
+            return AskOk(new JObject
+            {
+                ["c"] = (int)Commands.GetLibraryContents,
+                ["type"] = (int)type,
+                ["id"] = id,
+                ["start"] = 0,
+                ["count"] = 50,
+                ["additional"] = additional
+            });
+        }
+
+        public static string[] Titles(JObject answer)
+        {
+            return answer["d"].Select(p => (string)p["t"]).ToArray();
         }
 
         public JObject Status()

@@ -52,8 +52,7 @@ namespace SongsDB.StandIn
                     return new StandInPlaylist(StandInDatabase, 0, "");
                 }
 
-                var rows = StandInDatabase.Query("SELECT IDPlaylist, PlaylistName FROM Playlists WHERE PlaylistName = @p0", Title).Rows;
-                return rows.Select(r => new StandInPlaylist(StandInDatabase, (long)r[0], StandInDBIterator.AsText(r[1]))).FirstOrDefault();
+                return FindPlaylist("PlaylistName", Title);
             }
         }
 
@@ -92,7 +91,12 @@ namespace SongsDB.StandIn
                 return this[""];
             }
 
-            var rows = StandInDatabase.Query("SELECT IDPlaylist, PlaylistName FROM Playlists WHERE IDPlaylist = @p0", ID).Rows;
+            return FindPlaylist("IDPlaylist", ID);
+        }
+
+        private SDBPlaylist FindPlaylist(string column, object value)
+        {
+            var rows = StandInDatabase.Query("SELECT IDPlaylist, PlaylistName FROM Playlists WHERE " + column + " = @p0", value).Rows;
             return rows.Select(r => new StandInPlaylist(StandInDatabase, (long)r[0], StandInDBIterator.AsText(r[1]))).FirstOrDefault();
         }
     }

@@ -32,7 +32,7 @@ namespace MediaMonkey_Remote_Library.Tests
 
         [Theory]
         [InlineData("this is not json", NetworkStatus.Invalid)]
-        [InlineData("{\"c\": 999, \"cv\": 12}", NetworkStatus.Invalid)]
+        [InlineData("{\"c\": 999, \"cv\": 12}", NetworkStatus.InvalidCommand)]
         [InlineData("{\"c\": 43, \"cv\": 12}", NetworkStatus.ClientOutOfDate)]
         [InlineData("{\"c\": 31, \"cv\": 9}", NetworkStatus.ClientOutOfDate)]
         [InlineData("{\"c\": 31, \"cv\": 13}", NetworkStatus.Invalid)]

@@ -56,11 +56,10 @@ namespace MediaMonkey_Remote_Library.Communication.Network
         public JObject Json { get; set; } = new JObject();
 
         /// <summary>
-        /// Parsed, with a known command that is not one of the old ones.
+        /// Parsed, with a command that is not one of the old ones.
         /// </summary>
         [JsonIgnore]
-        public bool Valid => _parsed && Enum.IsDefined(typeof(Commands), Command)
-                             && Command != Commands.LoadAlbumCover && Command != Commands.LoadFolderCover;
+        public bool Valid => _parsed && Command != Commands.LoadAlbumCover && Command != Commands.LoadFolderCover;
 
         [JsonIgnore]
         public bool Finished { get; set; }

@@ -10,6 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Threading;
 using Hardcodet.Wpf.TaskbarNotification;
 using MediaMonkey_Remote_Library;
 using MediaMonkey_Remote_Library.Communication;
@@ -141,6 +142,11 @@ namespace MediaMonkey_Remote_Server
             Servers_ServerStatusChanged(MMC.Servers);
             Controller_MediaMonkeyStatusChanged(MMC.Controller);
             MMC.Translator.AccessViolationExceptionOccured += Translator_AccessViolationExceptionOccured;
+            // Statistics raises no change notifications, so the statistics tab reads it again every
+            // second.
+            var statsTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
+            statsTimer.Tick += (s, e) => OnPropertyChanged(nameof(MMC));
+            statsTimer.Start();
             logger.Debug("Form created.");
 
             // The tray status icons mirror the status indexes of CtrlRemoteStatus.

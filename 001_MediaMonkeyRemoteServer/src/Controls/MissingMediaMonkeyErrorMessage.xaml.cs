@@ -109,7 +109,7 @@ namespace MediaMonkey_Remote_Server.Controls
 				// the one-second sleep gives it time before the player is launched again.
 				// Process.Start does not wait for the registration to finish, so success is not
 				// confirmed.
-				Process.Start(MMRS.Instance.Settings.MediaMonkeyPath, "/elevate /regcomserver");
+				Process.Start(MMRS.Instance.Settings.MediaMonkeyPath, "/elevate /regcomserver")?.Dispose();
 				Thread.Sleep(1000);
 				logger.Debug("COM registration successful.");
 				MessageBox.Show("COM registration probably successful. I did what I could, now go see if it worked.", "Success", MessageBoxButton.OK, MessageBoxImage.Asterisk);

@@ -116,16 +116,16 @@ namespace MediaMonkey_Remote_Server.Windows
             def.Add("c", (int)SelectedCommand);
             def.Add("cv", MMRS.CommunicationVersion);
             def.Add("av", 100);
-            var req = NetworkRequest.Deserialize(def.ToString());
-            if (!string.IsNullOrEmpty(Parameters))
-                JsonConvert.PopulateObject(Parameters, req);
-
-            logger.Debug("Sending test command: " + req);
             // Cleared before sending, so only this command's output shows. An exception replaces
             // that output with its message.
             Result = "";
             try
             {
+                var req = NetworkRequest.Deserialize(def.ToString());
+                if (!string.IsNullOrEmpty(Parameters))
+                    JsonConvert.PopulateObject(Parameters, req);
+
+                logger.Debug("Sending test command: " + req);
                 req.Source = this;
                 _translator.Translate(req);
             }

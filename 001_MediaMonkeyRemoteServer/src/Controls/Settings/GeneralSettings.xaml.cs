@@ -150,6 +150,7 @@ namespace MediaMonkey_Remote_Server.Controls.Settings
             // PortChanged may already be false, and then its setter raises nothing.
             OnPropertyChanged("PortNotDefault");
             MMRS.Instance.Servers.RestartListenServers();
+            MMRS.Instance.Servers.InvalidateAutoDetectCache();
         }
 
         #endregion

@@ -82,7 +82,7 @@ namespace MediaMonkey_Remote_Library.LibraryItems
 		public override SDBSongList GetSdbList(string parentId, JObject additionalData = null)
 		{
 			var artist = Db.FirstOrDefault("SELECT Artist FROM Artists WHERE ID = " + IdLiteral(parentId));
-			return Db.QueryTrackList("Artist = '" + DbHelper.EscapeQuery(artist) + "' ORDER BY Artist, Album, DiscNumber, CAST(TrackNumber as INTEGER)");
+			return Db.QueryTrackList("Artist = '" + artist.Replace("'", "''") + "' ORDER BY Artist, Album, DiscNumber, CAST(TrackNumber as INTEGER)");
 		}
 
 		public override IEnumerable<string> GetSongIds(string parentId, JObject additionalData = null)

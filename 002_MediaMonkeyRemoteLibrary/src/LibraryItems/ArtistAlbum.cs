@@ -45,11 +45,11 @@ namespace MediaMonkey_Remote_Library.LibraryItems
             // A bare artist ID lists albums; "artist;album" lists that album's tracks by this
             // artist only.
             if (parts.Length == 1)
-                return Db.Query("SELECT DISTINCT Albums.ID, Albums.Artist, Albums.Album, Albums.Year, Albums.Tracks FROM Albums, Songs WHERE Songs.Artist LIKE '%" + EscapeQuery(artist) + "%' AND Songs.IDAlbum = Albums.ID ORDER BY Albums.Album").Select(w => Create(w, artistId));
+                return Db.Query("SELECT DISTINCT Albums.ID, Albums.Artist, Albums.Album, Albums.Year, Albums.Tracks FROM Albums, Songs WHERE Songs.Artist LIKE '%" + EscapeQuery(artist) + "%' ESCAPE '@' AND Songs.IDAlbum = Albums.ID ORDER BY Albums.Album").Select(w => Create(w, artistId));
             else
             {
                 string albumId = parts[1];
-                return Db.Query($"SELECT SongTitle, Album, AlbumArtist, Artist, SongLength, Rating, ID FROM Songs WHERE IDAlbum = {int.Parse(albumId)} AND Artist LIKE '%{EscapeQuery(artist)}%' ORDER BY DiscNumber, CAST(TrackNumber as INTEGER)").Select(Song.Create);
+                return Db.Query($"SELECT SongTitle, Album, AlbumArtist, Artist, SongLength, Rating, ID FROM Songs WHERE IDAlbum = {int.Parse(albumId)} AND Artist LIKE '%{EscapeQuery(artist)}%' ESCAPE '@' ORDER BY DiscNumber, CAST(TrackNumber as INTEGER)").Select(Song.Create);
             }
         }
 
@@ -59,11 +59,11 @@ namespace MediaMonkey_Remote_Library.LibraryItems
             string artistId = parts[0];
             var artist = Db.FirstOrDefault("SELECT Artist FROM Artists WHERE ID = " + int.Parse(artistId));
             if (parts.Length == 1)
-                return Db.Count("SELECT COUNT(DISTINCT Albums.ID) FROM Albums, Songs WHERE Songs.Artist LIKE '%" + EscapeQuery(artist) + "%' AND Songs.IDAlbum = Albums.ID");
+                return Db.Count("SELECT COUNT(DISTINCT Albums.ID) FROM Albums, Songs WHERE Songs.Artist LIKE '%" + EscapeQuery(artist) + "%' ESCAPE '@' AND Songs.IDAlbum = Albums.ID");
             else
             {
                 string albumId = parts[1];
-                return Db.Count($"SELECT COUNT(1) FROM Songs WHERE IDAlbum = {int.Parse(albumId)} AND Artist LIKE '%{EscapeQuery(artist)}%'");
+                return Db.Count($"SELECT COUNT(1) FROM Songs WHERE IDAlbum = {int.Parse(albumId)} AND Artist LIKE '%{EscapeQuery(artist)}%' ESCAPE '@'");
             }
         }
 
@@ -81,7 +81,7 @@ namespace MediaMonkey_Remote_Library.LibraryItems
             string artistId = parts[0];
             string albumId = parts[1];
             var artist = Db.FirstOrDefault("SELECT Artist FROM Artists WHERE ID = " + int.Parse(artistId));
-            return Db.Query($"SELECT ID FROM Songs WHERE IDAlbum = {int.Parse(albumId)} AND Artist LIKE '%{EscapeQuery(artist)}%' ORDER BY Album, DiscNumber, CAST(TrackNumber as INTEGER)").Select(w => w.GetString(0));
+            return Db.Query($"SELECT ID FROM Songs WHERE IDAlbum = {int.Parse(albumId)} AND Artist LIKE '%{EscapeQuery(artist)}%' ESCAPE '@' ORDER BY Album, DiscNumber, CAST(TrackNumber as INTEGER)").Select(w => w.GetString(0));
         }
     }
 }

@@ -61,7 +61,7 @@ namespace MediaMonkey_Remote_Library.LibraryItems {
 				return Db.Query($"SELECT TextData FROM Lists WHERE IDListType = {(int)_cls} ORDER BY SortOrder").Select(w => Create(w, counts, _cls));
 			}
 
-			return Song.GetSongs(Db, $"WHERE {_cls} LIKE '%{DbHelper.EscapeQuery(parentId)}%'", "DiscNumber, CAST(TrackNumber as INTEGER)");
+			return Song.GetSongs(Db, $"WHERE {_cls} LIKE '%{DbHelper.EscapeQuery(parentId)}%' ESCAPE '@'", "DiscNumber, CAST(TrackNumber as INTEGER)");
 		}
 
 		public override int GetItemCount(string parentId, JObject additionalData = null) {
@@ -69,7 +69,7 @@ namespace MediaMonkey_Remote_Library.LibraryItems {
 				return Db.Count($"SELECT COUNT(1) FROM Lists WHERE IDListType = {(int)_cls} ORDER BY SortOrder");
 			}
 
-			return Song.GetSongCount(Db, $"WHERE {_cls} LIKE '%{DbHelper.EscapeQuery(parentId)}%'");
+			return Song.GetSongCount(Db, $"WHERE {_cls} LIKE '%{DbHelper.EscapeQuery(parentId)}%' ESCAPE '@'");
 		}
 
 		private Dictionary<string, int> GetClassificationCounts(Classification cls) {
@@ -88,11 +88,11 @@ namespace MediaMonkey_Remote_Library.LibraryItems {
 		}
 
 		public override SDBSongList GetSdbList(string parentId, JObject additionalData = null) {
-			return SDBLibrary.GetSDBListFromSongQuery(C, $"{_cls} LIKE '%{DbHelper.EscapeQuery(parentId)}%'");
+			return SDBLibrary.GetSDBListFromSongQuery(C, $"{_cls} LIKE '%{DbHelper.EscapeQuery(parentId)}%' ESCAPE '@'");
 		}
 
 		public override IEnumerable<string> GetSongIds(string parentId, JObject additionalData = null) {
-			return GetSongIdsWhere($"{_cls} LIKE '%{DbHelper.EscapeQuery(parentId)}%'");
+			return GetSongIdsWhere($"{_cls} LIKE '%{DbHelper.EscapeQuery(parentId)}%' ESCAPE '@'");
 		}
 	}
 }

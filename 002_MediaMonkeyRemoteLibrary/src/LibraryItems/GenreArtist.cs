@@ -34,7 +34,7 @@ namespace MediaMonkey_Remote_Library.LibraryItems
                 // Counts by AlbumArtist with exact match, unlike ArtistAlbum, which uses the track
                 // Artist with LIKE.
                 a.Album = "Albums: " +
-                    db.Count("SELECT COUNT(DISTINCT IDAlbum) FROM Songs WHERE ID IN (SELECT Songs.ID FROM Songs, GenresSongs WHERE GenresSongs.IDGenre=" + int.Parse(genreId) + " AND Songs.ID=GenresSongs.IDSong AND Songs.AlbumArtist = '" + EscapeQuery(a.Title) + "')");
+                    db.Count("SELECT COUNT(DISTINCT IDAlbum) FROM Songs WHERE ID IN (SELECT Songs.ID FROM Songs, GenresSongs WHERE GenresSongs.IDGenre=" + int.Parse(genreId) + " AND Songs.ID=GenresSongs.IDSong AND Songs.AlbumArtist = '" + a.Title.Replace("'", "''") + "')");
             }
             return a;
         }
@@ -70,7 +70,7 @@ namespace MediaMonkey_Remote_Library.LibraryItems
             string genreId = parts[0];
             string artistId = parts[1];
             var artist = Db.FirstOrDefault("SELECT Artist FROM Artists WHERE ID = " + int.Parse(artistId));
-            return Db.Query($"SELECT Songs.ID FROM Songs, GenresSongs WHERE GenresSongs.IDGenre={int.Parse(genreId)} AND Songs.ID=GenresSongs.IDSong AND Songs.AlbumArtist = '{EscapeQuery(artist)}' ORDER BY Album, DiscNumber, CAST(TrackNumber as INTEGER)").Select(w => w.GetString(0));
+            return Db.Query($"SELECT Songs.ID FROM Songs, GenresSongs WHERE GenresSongs.IDGenre={int.Parse(genreId)} AND Songs.ID=GenresSongs.IDSong AND Songs.AlbumArtist = '{artist.Replace("'", "''")}' ORDER BY Album, DiscNumber, CAST(TrackNumber as INTEGER)").Select(w => w.GetString(0));
         }
     }
 }

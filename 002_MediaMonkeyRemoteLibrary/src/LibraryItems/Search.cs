@@ -15,13 +15,13 @@ namespace MediaMonkey_Remote_Library.LibraryItems {
 
 		private readonly Dictionary<string, string> _queries = new Dictionary<string, string>
 		{
-			{ "title", "SongTitle LIKE '%{0}%'" },
-			{ "album", "Album LIKE '%{0}%'" },
-			{ "artist", "(Artist LIKE '%{0}%' OR AlbumArtist LIKE '%{0}%')" },
-			{ "albumartist", "Artist LIKE '%{0}%'" },
-			{ "genre", "Genre LIKE '%{0}%'" },
-			{ "genreName", "GenreName LIKE '%{0}%'" },
-			{ "comment", "Comment LIKE '%{0}%'" },
+			{ "title", "SongTitle LIKE '%{0}%' ESCAPE '@'" },
+			{ "album", "Album LIKE '%{0}%' ESCAPE '@'" },
+			{ "artist", "(Artist LIKE '%{0}%' ESCAPE '@' OR AlbumArtist LIKE '%{0}%' ESCAPE '@')" },
+			{ "albumartist", "Artist LIKE '%{0}%' ESCAPE '@'" },
+			{ "genre", "Genre LIKE '%{0}%' ESCAPE '@'" },
+			{ "genreName", "GenreName LIKE '%{0}%' ESCAPE '@'" },
+			{ "comment", "Comment LIKE '%{0}%' ESCAPE '@'" },
 			{ "ratingLarger", "Rating > '{0}'" },
 			{ "playcountLarger", "PlayCounter > '{0}'" },
 			{ "ratingLess", "Rating < '{0}'" },
@@ -29,22 +29,22 @@ namespace MediaMonkey_Remote_Library.LibraryItems {
 			{ "ratingEqual", "Rating = '{0}'" },
 			{ "playcountEqual", "PlayCounter = '{0}'" },
 			{ "year", "Year >= '{0}' * 10000 AND Year < '{0}' * 10000 + 10000" },
-			{ "custom1", "Custom1 LIKE '%{0}%'" },
-			{ "custom2", "Custom2 LIKE '%{0}%'" },
-			{ "custom3", "Custom3 LIKE '%{0}%'" },
-			{ "custom4", "Custom4 LIKE '%{0}%'" },
-			{ "custom5", "Custom5 LIKE '%{0}%'" },
-			{ "filename", "SongPath LIKE '%{0}%'" },
-			{ "publisher", "Publisher LIKE '%{0}%'" },
-			{ "lyricist", "Lyricist LIKE '%{0}%'" },
-			{ "lyrics", "Lyrics LIKE '%{0}%'" },
-			{ "conductor", "Conductor LIKE '%{0}%'" },
-			{ "remixer", "Remixer LIKE '%{0}%'" },
-			{ "tempo", "Tempo LIKE '%{0}%'" },
-			{ "mood", "Mood LIKE '%{0}%'" },
-			{ "quality", "Quality LIKE '%{0}%'" },
-			{ "occasion", "Occasion LIKE '%{0}%'" },
-			{ "description", "Description LIKE '%{0}%'" }
+			{ "custom1", "Custom1 LIKE '%{0}%' ESCAPE '@'" },
+			{ "custom2", "Custom2 LIKE '%{0}%' ESCAPE '@'" },
+			{ "custom3", "Custom3 LIKE '%{0}%' ESCAPE '@'" },
+			{ "custom4", "Custom4 LIKE '%{0}%' ESCAPE '@'" },
+			{ "custom5", "Custom5 LIKE '%{0}%' ESCAPE '@'" },
+			{ "filename", "SongPath LIKE '%{0}%' ESCAPE '@'" },
+			{ "publisher", "Publisher LIKE '%{0}%' ESCAPE '@'" },
+			{ "lyricist", "Lyricist LIKE '%{0}%' ESCAPE '@'" },
+			{ "lyrics", "Lyrics LIKE '%{0}%' ESCAPE '@'" },
+			{ "conductor", "Conductor LIKE '%{0}%' ESCAPE '@'" },
+			{ "remixer", "Remixer LIKE '%{0}%' ESCAPE '@'" },
+			{ "tempo", "Tempo LIKE '%{0}%' ESCAPE '@'" },
+			{ "mood", "Mood LIKE '%{0}%' ESCAPE '@'" },
+			{ "quality", "Quality LIKE '%{0}%' ESCAPE '@'" },
+			{ "occasion", "Occasion LIKE '%{0}%' ESCAPE '@'" },
+			{ "description", "Description LIKE '%{0}%' ESCAPE '@'" }
 		};
 
 		public override LibraryNode GetRootNode() {
@@ -92,29 +92,29 @@ namespace MediaMonkey_Remote_Library.LibraryItems {
 			}
 
 			if(type == SearchType.Folders) {
-				foreach(var node in Location.GetFolders(Db, $"WHERE Folder LIKE '%{query}%'")) {
+				foreach(var node in Location.GetFolders(Db, $"WHERE Folder LIKE '%{query}%' ESCAPE '@'")) {
 					yield return node;
 				}
 			}
 
 			if(type == SearchType.Everything) {
-				foreach(LibraryNode genre in Genre.GetGenres(Db, $"WHERE GenreName LIKE '%{query}%'")) {
+				foreach(LibraryNode genre in Genre.GetGenres(Db, $"WHERE GenreName LIKE '%{query}%' ESCAPE '@'")) {
 					yield return genre;
 				}
 
-				foreach(LibraryNode folder in Location.GetFolders(Db, $"WHERE Folder LIKE '%{query}%'")) {
+				foreach(LibraryNode folder in Location.GetFolders(Db, $"WHERE Folder LIKE '%{query}%' ESCAPE '@'")) {
 					yield return folder;
 				}
 
-				foreach(LibraryNode artist in Artist.GetArtists(Db, $"WHERE Artist LIKE '%{query}%'")) {
+				foreach(LibraryNode artist in Artist.GetArtists(Db, $"WHERE Artist LIKE '%{query}%' ESCAPE '@'")) {
 					yield return artist;
 				}
 
-				foreach(LibraryNode album in Album.GetAlbums(Db, $"WHERE Album LIKE '%{query}%'", "")) {
+				foreach(LibraryNode album in Album.GetAlbums(Db, $"WHERE Album LIKE '%{query}%' ESCAPE '@'", "")) {
 					yield return album;
 				}
 
-				foreach(LibraryNode song in Song.GetSongs(Db, $"WHERE SongTitle LIKE '%{query}%'",
+				foreach(LibraryNode song in Song.GetSongs(Db, $"WHERE SongTitle LIKE '%{query}%' ESCAPE '@'",
 					"DiscNumber, CAST(TrackNumber as INTEGER)")) {
 					yield return song;
 				}
@@ -155,15 +155,15 @@ namespace MediaMonkey_Remote_Library.LibraryItems {
 				case SearchType.Genres:
 					return Genre.GetGenreCount(Db, $"WHERE {q}");
 				case SearchType.Folders:
-					return Location.GetFolderCount(Db, $"WHERE Folder LIKE '%{query}%'");
+					return Location.GetFolderCount(Db, $"WHERE Folder LIKE '%{query}%' ESCAPE '@'");
 				case SearchType.Everything:
 					int count = 0;
 
-					count += Genre.GetGenreCount(Db, $"WHERE GenreName LIKE '%{query}%'");
-					count += Location.GetFolderCount(Db, $"WHERE Folder LIKE '%{query}%'");
-					count += Artist.GetArtistCount(Db, $"WHERE Artist LIKE '%{query}%'");
-					count += Album.GetAlbumCount(Db, $"WHERE Album LIKE '%{query}%'");
-					count += Song.GetSongCount(Db, $"WHERE SongTitle LIKE '%{query}%'");
+					count += Genre.GetGenreCount(Db, $"WHERE GenreName LIKE '%{query}%' ESCAPE '@'");
+					count += Location.GetFolderCount(Db, $"WHERE Folder LIKE '%{query}%' ESCAPE '@'");
+					count += Artist.GetArtistCount(Db, $"WHERE Artist LIKE '%{query}%' ESCAPE '@'");
+					count += Album.GetAlbumCount(Db, $"WHERE Album LIKE '%{query}%' ESCAPE '@'");
+					count += Song.GetSongCount(Db, $"WHERE SongTitle LIKE '%{query}%' ESCAPE '@'");
 
 					return count;
 				default:

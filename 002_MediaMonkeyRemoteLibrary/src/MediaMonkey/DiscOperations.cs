@@ -32,7 +32,7 @@ namespace MediaMonkey_Remote_Library.MediaMonkey
 
         public SDBSongData GetSongDataObjectFromInfo(string fileName, string title, int length)
         {
-            var q = $"SongPath LIKE '%{EscapeQuery(fileName)}' AND SongTitle = '{EscapeQuery(title)}'";
+            var q = $"SongPath LIKE '%{EscapeQuery(fileName)}' ESCAPE '@' AND SongTitle = '{title.Replace("'", "''")}'";
             var iter = _controller.SDBA.Database.QuerySongs(q);
             var songData = iter.Item;
 
@@ -46,7 +46,7 @@ namespace MediaMonkey_Remote_Library.MediaMonkey
 
             // Builds a single IN query so a whole folder takes one database call; an empty array
             // returns before the query, since "IN ()" would be invalid.
-            var q = $"SongPath IN ({string.Join(", ", files.Select(p => "'" + EscapeQuery(p).Substring(1) + "'"))})";
+            var q = $"SongPath IN ({string.Join(", ", files.Select(p => "'" + p.Replace("'", "''").Substring(1) + "'"))})";
             var it = _controller.SDBA.Database.QuerySongs(q);
             for(; !it.EOF; it.Next())
                 yield return it.Item;
@@ -54,7 +54,7 @@ namespace MediaMonkey_Remote_Library.MediaMonkey
 
         public SDBSongData GetSongDataObjectFromPath(string path)
         {
-            var q = "SongPath = '" + EscapeQuery(path).Substring(1) + "'";
+            var q = "SongPath = '" + path.Replace("'", "''").Substring(1) + "'";
             var iter = _controller.SDBA.Database.QuerySongs(q);
 
             SDBSongData songData = null;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using MediaMonkey_Remote_Library.Communication;
 using MediaMonkey_Remote_Library.Enums;
@@ -52,10 +53,35 @@ namespace MediaMonkey_Remote_Library.Tests
         {
             var tracks = _server.Contents(DataType.Search, "search", new JObject { ["type"] = (int)SearchType.Tracks, ["title"] = "what" });
             Assert.Equal(new[] { "So What" }, Titles(tracks));
+            var byFile = _server.Contents(DataType.Search, "search", new JObject { ["type"] = (int)SearchType.Tracks, ["filename"] = "come_together" });
+            Assert.Equal(new[] { "Come Together" }, Titles(byFile));
 
             var artists = _server.Contents(DataType.Search, "search", new JObject { ["type"] = (int)SearchType.Artists, ["artist"] = "beat" });
             Assert.Equal(1, (int)artists["count"]);
             Assert.Equal(new[] { "The Beatles" }, Titles(artists));
+        }
+
+        [Fact]
+        public void FilesOfAComputerFolderKeepTheirIds()
+        {
+            var folder = Path.Combine(_server.Folder, "loose");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "Rain, Again.mp3"), "");
+            var computerFolder = ((int)DataType.ComputerFolder).ToString();
+
+            _server.AskOk(Commands.PlayLibraryNode, computerFolder, folder);
+            var first = _server.AskOk(Commands.GetMutlipleSongDetailsByIndex, "0")["d"][0];
+            Assert.Equal("Rain, Again", (string)first["t"]);
+            _server.AskOk(Commands.PlayLibraryNode, computerFolder, folder);
+            Assert.Equal((string)first["id"], (string)_server.AskOk(Commands.GetMutlipleSongDetailsByIndex, "0")["d"][0]["id"]);
+
+            var played = _server.AskOk(new JObject
+            {
+                ["c"] = (int)Commands.PlayLibraryNodes,
+                ["parent"] = new JObject { ["dt"] = (int)DataType.ComputerFolder, ["id"] = _server.Folder },
+                ["selection"] = new JArray(new JObject { ["t"] = (int)DataType.ComputerFolder, ["i"] = folder })
+            });
+            Assert.Equal("Cleared playlist, added 1 tracks.", (string)played["m"]);
         }
 
         [Fact]

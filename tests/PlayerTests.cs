@@ -103,6 +103,48 @@ namespace MediaMonkey_Remote_Library.Tests
 
             Assert.Equal("Cleared playlist, added 2 tracks.", (string)played["m"]);
             Assert.Equal(4, (int)_server.Status()["cid"]);
+
+            // An unknown track outside the library and a folder without songs add nothing.
+            played = _server.AskOk(new JObject
+            {
+                ["c"] = (int)Commands.PlayLibraryNodes,
+                ["parent"] = new JObject { ["dt"] = (int)DataType.Folder, ["id"] = "1" },
+                ["selection"] = new JArray(new JObject { ["t"] = (int)DataType.Song, ["i"] = "-99" }, new JObject { ["t"] = (int)DataType.Folder, ["i"] = "4" }, new JObject { ["t"] = (int)DataType.Song, ["i"] = "4" })
+            });
+            Assert.Equal("Cleared playlist, added 1 tracks.", (string)played["m"]);
+        }
+
+        [Fact]
+        public void AnAlbumArtistPlaysTheTracksOfTheirAlbums()
+        {
+            var albumArtist = ((int)DataType.AlbumArtist).ToString();
+            Assert.Equal("Cleared playlist, added 2 tracks.", (string)_server.AskOk(Commands.PlayLibraryNode, albumArtist, "2")["m"]);
+            var played = _server.AskOk(new JObject
+            {
+                ["c"] = (int)Commands.PlayLibraryNodes,
+                ["parent"] = new JObject { ["dt"] = (int)DataType.AlbumArtist, ["id"] = "-1" },
+                ["selection"] = new JArray(new JObject { ["t"] = (int)DataType.AlbumArtist, ["i"] = "2" })
+            });
+            Assert.Equal("Cleared playlist, added 2 tracks.", (string)played["m"]);
+        }
+
+        [Fact]
+        public void ShufflingKeepsTheCurrentTrackPlaying()
+        {
+            _server.AskOk(Commands.PlayLibraryNode, ((int)DataType.AllTracks).ToString(), "-1");
+            _server.AskOk(Commands.NextSong);
+            _server.AskOk(Commands.NextSong);
+            _server.AskOk(Commands.NextSong);
+            _server.AskOk(Commands.Playback, "secs", "1000");
+            var current = (int)_server.Status()["cid"];
+
+            for (var i = 0; i < 3; i++)
+            {
+                Assert.Equal("Shuffled the playlist.", (string)_server.AskOk(Commands.RandomizeNowPlaying)["m"]);
+                var status = _server.Status();
+                Assert.Equal(current, (int)status["cid"]);
+                Assert.Equal(1000, (int)status["cs"]);
+            }
         }
 
         [Fact]

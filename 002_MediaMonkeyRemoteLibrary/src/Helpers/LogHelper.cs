@@ -25,7 +25,7 @@ namespace MediaMonkey_Remote_Library.Helpers
                 KeepFileOpen = true,
                 OpenFileCacheTimeout = 30,
             };
-            var errorTarget = new FileTarget("logfile")
+            var errorTarget = new FileTarget("errorfile")
             {
                 FileName = Path.Combine(logFolder, "${shortdate}.error.txt"),
                 ConcurrentWrites = false,

@@ -22,11 +22,10 @@ namespace MediaMonkey_Remote_Library.Library
                 return;
             }
 
-            if (!node.Visible)
-                return;
-
             while (node != null)
             {
+                if (!node.Visible)
+                    return;
                 Console.WriteLine(indent + node.Caption);
                 RecurseTreeDeep(tree, tree.get_FirstChildNode(node), level + 1);
                 node = tree[node];

@@ -94,9 +94,11 @@ namespace MediaMonkey_Remote_Library.Library
                 // the database rather than in the query results.
                 if (id.StartsWith("-"))
                 {
+                    // One that is still unknown after the playlist is scanned is left out.
                     if (!MMRS.Instance.Controller.NowPlaying.NonDbTracks.ContainsKey(id))
                         logger.Warn("Scanned playlist, found items: " + controller.NowPlaying.GetPlaylistIDs().ToArray().Length.ToString());
-                    response.Add(MMRS.Instance.Controller.NowPlaying.NonDbTracks[id]);
+                    if (MMRS.Instance.Controller.NowPlaying.NonDbTracks.ContainsKey(id))
+                        response.Add(MMRS.Instance.Controller.NowPlaying.NonDbTracks[id]);
                 }
                 else
                 {

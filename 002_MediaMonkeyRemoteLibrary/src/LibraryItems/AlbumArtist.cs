@@ -59,12 +59,12 @@ namespace MediaMonkey_Remote_Library.LibraryItems
 				return C.SDBA.NewSongList;
 			}
 
-			return Db.QueryTrackList("Artist = '" + DbHelper.EscapeQuery(artist) + "' ORDER BY Album, DiscNumber, CAST(TrackNumber as INTEGER)");
+			return Db.QueryTrackList("AlbumArtist = '" + artist.Replace("'", "''") + "' ORDER BY Album, DiscNumber, CAST(TrackNumber as INTEGER)");
 		}
 
 		public override IEnumerable<string> GetSongIds(string parentId, JObject additionalData = null)
 		{
-			return GetSongIdsWhere("Artist = (SELECT Artist FROM Artists WHERE ID = " + IdLiteral(parentId) + ")");
+			return GetSongIdsWhere("AlbumArtist = (SELECT Artist FROM Artists WHERE ID = " + IdLiteral(parentId) + ")");
 		}
 
 		private static string IdLiteral(string id)

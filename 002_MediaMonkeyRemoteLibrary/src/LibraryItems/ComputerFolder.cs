@@ -90,7 +90,7 @@ namespace MediaMonkey_Remote_Library.LibraryItems
 			var list = C.SDBA.NewSongList;
 			foreach (var song in ComputerFile.GetMusicFilesInFolder(parentId,C))
 			{
-				list.Add(C.NowPlaying.GetNonDbTrack(song.ID));
+				list.Add(C.NowPlaying.GetNonDbTrack(ComputerFile.DeserializePath(song.ID)));
 			}
 			return list;
 		}
@@ -99,7 +99,7 @@ namespace MediaMonkey_Remote_Library.LibraryItems
 		{
 			return ComputerFile.GetMusicFilesInFolder(parentId, C).Select(song =>
 			{
-				return C.NowPlaying.GetNonDbTrack(song.ID).ID.ToString();
+				return C.NowPlaying.GetNonDbTrack(ComputerFile.DeserializePath(song.ID)).ID.ToString();
 			});
 		}
 	}

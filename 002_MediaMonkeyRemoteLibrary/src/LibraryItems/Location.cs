@@ -97,7 +97,7 @@ namespace MediaMonkey_Remote_Library.LibraryItems {
 
 			List<string> songIds = new List<string>();
 			string s = Db.FirstOrDefault($"SELECT Group_Concat(ID) FROM Songs WHERE IDFolder IN ({string.Join(", ", folders.Select(f => $"'{DbHelper.EscapeQuery(f)}'"))}) GROUP BY null ORDER BY Artist, Album, DiscNumber, CAST(TrackNumber as INTEGER)");
-			songIds.AddRange(s.Split(','));
+			songIds.AddRange(s.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
 
 			return songIds;
 		}

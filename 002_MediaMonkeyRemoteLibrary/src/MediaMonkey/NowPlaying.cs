@@ -156,8 +156,8 @@ namespace MediaMonkey_Remote_Library.MediaMonkey
         }
 
         /// <summary>
-        /// Rebuilds the queue in random order and restarts at index 0. The saved playback time is
-        /// then applied to whatever track is now first.
+        /// Rebuilds the queue in random order; the current track goes on at its new index from the
+        /// saved playback time (index 0 when none was current).
         /// </summary>
         internal string Randomize()
         {
@@ -165,10 +165,13 @@ namespace MediaMonkey_Remote_Library.MediaMonkey
             var index = _controller.SDBA.Player.CurrentSongIndex;
             var songIndex = 0;
             var playbackTime = _controller.SDBA.Player.PlaybackTime;
+            var current = _controller.SDBA.Player.CurrentSong;
 
             var newList = ShuffleList(_controller.SDBA.Player.CurrentPlaylist);
             _controller.SDBA.Player.PlaylistClear();
             _controller.SDBA.Player.PlaylistAddTracks(newList);
+            if (index >= 0 && current != null)
+                songIndex = GetIndexOf(current);
             SetPlayback(songIndex, playbackTime, !isPlaying);
 
             CreateNewPlaylistGUID();
@@ -459,9 +462,10 @@ namespace MediaMonkey_Remote_Library.MediaMonkey
 
         public int SaveNonDbTrack(SDBSongData song)
         {
-            if (NonDbTracks.Values.FirstOrDefault(p => p.Path == song.Path) != null)
+            var stored = NonDbTracks.Values.FirstOrDefault(p => p.Path == song.Path);
+            if (stored != null)
             {
-                return song.ID;
+                return stored.ID;
             }
 
             // IDs are assigned as -2, -3, -4, ... by dictionary size, so -1 is never used.

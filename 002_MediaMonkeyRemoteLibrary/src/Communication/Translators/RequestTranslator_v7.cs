@@ -381,10 +381,12 @@ namespace MediaMonkey_Remote_Library.Communication.Translators
 
                         if (bm != null && desiredWidth > 5 && desiredHeight > 5)
                         {
-                            bm = ResizeWithin(bm, desiredWidth, desiredHeight);
+                            using (var original = bm)
+                                bm = ResizeWithin(original, desiredWidth, desiredHeight);
                         }
 
                         byte[] imgBytes = ImageToByte2(bm);
+                        bm?.Dispose();
 
                         resp.SetJson("guid", _controller.NowPlaying.GetArtIDOfSongID(req.Arguments[0].Split('.')[0]));
 
@@ -865,7 +867,7 @@ namespace MediaMonkey_Remote_Library.Communication.Translators
                     node.Index = skipped + returned;
                     yield return node;
                     returned++;
-                    if (returned >= 50)
+                    if (returned >= count)
                     {
                         break;
                     }

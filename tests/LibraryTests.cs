@@ -75,13 +75,7 @@ namespace MediaMonkey_Remote_Library.Tests
             _server.AskOk(Commands.PlayLibraryNode, computerFolder, folder);
             Assert.Equal((string)first["id"], (string)_server.AskOk(Commands.GetMutlipleSongDetailsByIndex, "0")["d"][0]["id"]);
 
-            var played = _server.AskOk(new JObject
-            {
-                ["c"] = (int)Commands.PlayLibraryNodes,
-                ["parent"] = new JObject { ["dt"] = (int)DataType.ComputerFolder, ["id"] = _server.Folder },
-                ["selection"] = new JArray(new JObject { ["t"] = (int)DataType.ComputerFolder, ["i"] = folder })
-            });
-            Assert.Equal("Cleared playlist, added 1 tracks.", (string)played["m"]);
+            Assert.Equal("Cleared playlist, added 1 tracks.", _server.PlayNodes(DataType.ComputerFolder, _server.Folder, (DataType.ComputerFolder, folder)));
         }
 
         [Fact]

@@ -94,24 +94,14 @@ namespace MediaMonkey_Remote_Library.Tests
         [Fact]
         public void SelectedNodesArePlayed()
         {
-            var played = _server.AskOk(new JObject
-            {
-                ["c"] = (int)Commands.PlayLibraryNodes,
-                ["parent"] = new JObject { ["dt"] = (int)DataType.Genre, ["id"] = "2" },
-                ["selection"] = new JArray(new JObject { ["t"] = (int)DataType.Song, ["i"] = "4" }, new JObject { ["t"] = (int)DataType.Album, ["i"] = "3" })
-            });
+            var played = _server.PlayNodes(DataType.Genre, "2", (DataType.Song, "4"), (DataType.Album, "3"));
 
-            Assert.Equal("Cleared playlist, added 2 tracks.", (string)played["m"]);
+            Assert.Equal("Cleared playlist, added 2 tracks.", played);
             Assert.Equal(4, (int)_server.Status()["cid"]);
 
             // An unknown track outside the library and a folder without songs add nothing.
-            played = _server.AskOk(new JObject
-            {
-                ["c"] = (int)Commands.PlayLibraryNodes,
-                ["parent"] = new JObject { ["dt"] = (int)DataType.Folder, ["id"] = "1" },
-                ["selection"] = new JArray(new JObject { ["t"] = (int)DataType.Song, ["i"] = "-99" }, new JObject { ["t"] = (int)DataType.Folder, ["i"] = "4" }, new JObject { ["t"] = (int)DataType.Song, ["i"] = "4" })
-            });
-            Assert.Equal("Cleared playlist, added 1 tracks.", (string)played["m"]);
+            played = _server.PlayNodes(DataType.Folder, "1", (DataType.Song, "-99"), (DataType.Folder, "4"), (DataType.Song, "4"));
+            Assert.Equal("Cleared playlist, added 1 tracks.", played);
         }
 
         [Fact]
@@ -119,13 +109,7 @@ namespace MediaMonkey_Remote_Library.Tests
         {
             var albumArtist = ((int)DataType.AlbumArtist).ToString();
             Assert.Equal("Cleared playlist, added 2 tracks.", (string)_server.AskOk(Commands.PlayLibraryNode, albumArtist, "2")["m"]);
-            var played = _server.AskOk(new JObject
-            {
-                ["c"] = (int)Commands.PlayLibraryNodes,
-                ["parent"] = new JObject { ["dt"] = (int)DataType.AlbumArtist, ["id"] = "-1" },
-                ["selection"] = new JArray(new JObject { ["t"] = (int)DataType.AlbumArtist, ["i"] = "2" })
-            });
-            Assert.Equal("Cleared playlist, added 2 tracks.", (string)played["m"]);
+            Assert.Equal("Cleared playlist, added 2 tracks.", _server.PlayNodes(DataType.AlbumArtist, "-1", (DataType.AlbumArtist, "2")));
         }
 
         [Fact]

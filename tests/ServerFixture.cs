@@ -114,6 +114,19 @@ namespace MediaMonkey_Remote_Library.Tests
             });
         }
 
+        /// <summary>
+        /// Plays the selected nodes (type and ID each) of the parent and answers the message.
+        /// </summary>
+        public string PlayNodes(DataType parentType, string parentId, params (DataType Type, string Id)[] selection)
+        {
+            return (string)AskOk(new JObject
+            {
+                ["c"] = (int)Commands.PlayLibraryNodes,
+                ["parent"] = new JObject { ["dt"] = (int)parentType, ["id"] = parentId },
+                ["selection"] = new JArray(selection.Select(p => new JObject { ["t"] = (int)p.Type, ["i"] = p.Id }))
+            })["m"];
+        }
+
         public static string[] Titles(JObject answer)
         {
             return answer["d"].Select(p => (string)p["t"]).ToArray();
